@@ -1,0 +1,9 @@
+using UnityEngine;
+using Soldevo.Tools;
+
+namespace Museum.Hall
+{
+    public class HallInputManage : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+namespace Museum.Hall
+{
+	public class MakeHallConfigXml : MonoBehaviour
+	{
+
+
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Museum
+{
+    public class QuickLogin : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class PlaySound : MonoBehaviour
+{
+
+	public AudioClip sound;
+	public Transform _soundTran;
+
+
+
+}
