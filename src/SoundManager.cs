@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Museum;
 
 public class SoundManager : MonoBehaviour
 {
@@ -16,6 +17,16 @@ public class SoundManager : MonoBehaviour
 	private bool _soundDistPlay;
 
 
+
+	void OnEnable()
+	{
+		InputClick.clickSth += OnClickHit;
+	}
+
+	void OnDisable()
+	{
+		InputClick.clickSth -= OnClickHit;
+	}
 
 	void Start()
 	{

@@ -205,11 +205,11 @@ namespace Museum.Hall
                 {
                     hm.SetJudgeDownloadUI(true);
                 }
-                while (hm.judgingDownload == Download.Null)
+                while (hm.judgingDownload == (int)Download.Null)
                 {
                     yield return null;
                 }
-                if (hm.judgingDownload == Download.Yes)
+                if (hm.judgingDownload == (int)Download.Yes)
                 {
                     yield return IEUnload();
                     yield return IELoadServerAsset();

@@ -144,6 +144,7 @@ namespace Museum.Hall
 		}
 		private void ClickScene ()
 		{
+			_LoadScene ();
 		}
 		private void _LoadScene ()
 		{
