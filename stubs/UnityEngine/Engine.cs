@@ -283,7 +283,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     // The engine's own components keep all their state; scripts keep their public fields.
-                    if (t.Assembly != typeof(Engine).Assembly && (!f.IsPublic || f.IsNotSerialized)) continue;
+                    if (t.Assembly != typeof(Engine).Assembly && (!f.IsPublic || f.IsDefined(typeof(NonSerializedAttribute)))) continue;
                     f.SetValue(to, MapValue(f.GetValue(from), map));
                 }
         }
