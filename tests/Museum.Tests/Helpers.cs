@@ -195,12 +195,11 @@ namespace Museum.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            string config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Parent.Name;
+            string config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
             string dll = Path.Combine(root, "stubs", "MuseumServer", "bin", config, "net10.0", "MuseumServer.dll");
             process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { dll, port.ToString(), assets, data }, RedirectStandardOutput = true });
             while (!process.StandardOutput.ReadLine().Contains("listening")) { }
-            process.OutputDataReceived += (s, e) => { };
-            process.BeginOutputReadLine();
+            _ = process.StandardOutput.ReadToEndAsync();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => { process.Kill(); Directory.Delete(temp, true); };
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
         }
