@@ -64,7 +64,7 @@ namespace UnityEngine
                 if (invokes.Remove(inv)) Method(inv.owner.GetType(), inv.method).Invoke(inv.owner, null);
             foreach (Routine r in routines.Where(r => r.endOfFrame).ToArray())
                 if (routines.Contains(r)) Step(r);
-            foreach (Object o in toDestroy.ToArray()) DestroyNow(o);
+            for (int i = 0; i < toDestroy.Count; i++) DestroyNow(toDestroy[i]); // OnDestroy may destroy more
             toDestroy.Clear();
             AsyncOperation load = sceneLoads.FirstOrDefault(op => op.progress >= 0.9f && op.allowSceneActivation);
             if (load != null)

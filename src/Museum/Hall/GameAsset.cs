@@ -222,6 +222,7 @@ namespace Museum.Hall
                     {
                         Destroy(ga);
                     }
+                    yield break;
                 }
             }
             else
