@@ -59,18 +59,15 @@ namespace Museum
         {
             var b = DontDestroy.Inst.isLocalUserData;
             loggingIn.SetActive(b);
+            InitLogin();
+            InitRegister();
+            infoFeedBack.onClick.AddListener(() => { GameTools.TurnInfoFeedback(); });
 
             if (b)
             {
                 OnUserName(userName.text);
                 OnPassWord(passWord.text);
                 OnLoginConfirm();
-            }
-            else
-            {
-                InitLogin();
-                InitRegister();
-                infoFeedBack.onClick.AddListener(() => { GameTools.TurnInfoFeedback(); });
             }
         }
 

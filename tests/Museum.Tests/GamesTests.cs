@@ -51,6 +51,7 @@ namespace Museum.Tests
             jigsaw = games.AddComponent<NewJigsawMag>();
             jigsaw.controllerMove = rig.move;
             jigsaw.gamePlayObj = Obj("GamePlay", root);
+            Box("BackToGameHouse", jigsaw.gamePlayObj, new Vector3(3, 30, 0));
             jigsaw.jigsawPuzzleObj = Obj("JigsawPuzzle", root, new Vector3(0, 0, 10));
             GameObject board = jigsaw.gamePrefabs = Obj("Jigsaw", prefabs);
             var game = board.AddComponent<Game_Jigsaw>();
@@ -126,6 +127,7 @@ namespace Museum.Tests
             Assert.True(center.showPicLockObj.activeSelf);
             Click("GameHouse/GamePicRight");
             Assert.Equal("1 / 3", center.showPicNum.text);
+            Click("GameHouse/GamePicLeft"); // the locked picture 3 again
             Click("GameHouse/BackToMuseum");
             Assert.False(center.gameHouse.activeSelf);
             Assert.Equal(new Vector3(3, 0, -7), rig.player.transform.position);
@@ -133,6 +135,7 @@ namespace Museum.Tests
             Click("GotoJigsawPuzzle");
             Assert.Equal("1 / 2", center.showPicNum.text);
             Assert.Same(center.jigsawPuzzleList[0].picTex, Shown());
+            Assert.False(center.showPicLockObj.activeSelf);
         }
 
         [Fact]
@@ -168,6 +171,15 @@ namespace Museum.Tests
             Assert.False(center.finishGameObj.activeSelf);
             Assert.True(center.gameHouse.activeSelf);
             Assert.Equal(0, jigsaw.jigsawPuzzleObj.transform.childCount);
+
+            // Leaving mid-game stops the countdown.
+            Click("GameHouse/GamePicChoose");
+            Click("JigsawExplan");
+            Run(5);
+            Click("GamePlay/BackToGameHouse");
+            Assert.True(center.gameHouse.activeSelf);
+            Run(6);
+            Assert.False(center.unFinishGameObj.activeSelf);
 
             Click("GameHouse/GamePicChoose");
             Click("JigsawExplan");

@@ -133,6 +133,18 @@ namespace Museum.Tests
             Assert.True(um.loggingIn.activeSelf);
             Assert.Equal(name, um.userName.text);
             RunUntil(() => Scene == "Museum_Davinci");
+
+            // The password was changed elsewhere: after the refusal the login panel still works.
+            um.SaveUserData(name, "changed1");
+            Engine.Reset();
+            Open();
+            Expect("用户名或密码错误");
+            Assert.False(um.loggingIn.activeSelf);
+            Click(um.showPW);
+            Assert.Equal("HIDE", um.showPWText.text);
+            Type(um.passWord, "secret1");
+            Click(um.loginBtn);
+            RunUntil(() => Scene == "Museum_Davinci");
         }
 
         [Fact]

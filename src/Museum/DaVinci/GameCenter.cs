@@ -287,6 +287,7 @@ namespace Museum.DaVinci
 
         void GoBackGameHouse()
         {
+            StopCoroutine("CountdownTime");
             switch (curGameType)
             {
                 case LittleGameType.JigsawPuzzle:
@@ -345,6 +346,11 @@ namespace Museum.DaVinci
                 isShowLock = bln < curPicIndex;
                 showPicLockObj.SetActive(isShowLock);
                 lockMengBanTra.localScale = new Vector3(w, h, 1f);
+            }
+            else
+            {
+                isShowLock = false;
+                showPicLockObj.SetActive(false);
             }
         }
         void SetMeshRender()
