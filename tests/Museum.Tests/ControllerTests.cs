@@ -8,11 +8,6 @@ namespace Museum.Tests
 {
     public class ControllerTests : EngineTest
     {
-        static void Near(Vector3 expected, Vector3 actual)
-        {
-            Assert.True(Vector3.Distance(expected, actual) < 1e-3f, expected + " != " + actual);
-        }
-
         [Fact]
         public void ControllerClicksTeleportsAndAsksToQuit()
         {

@@ -45,12 +45,17 @@ namespace Museum.Tests
             }
         }
 
-        protected static GameObject Obj(string name, GameObject parent = null, Vector3 position = default(Vector3))
+        protected internal static GameObject Obj(string name, GameObject parent = null, Vector3 position = default(Vector3))
         {
             var g = new GameObject(name);
             if (parent != null) g.transform.parent = parent.transform;
             g.transform.position = position;
             return g;
+        }
+
+        protected static void Near(Vector3 expected, Vector3 actual)
+        {
+            Assert.True(Vector3.Distance(expected, actual) < 1e-3f, expected + " != " + actual);
         }
 
         /// <summary>An object the ray can hit: a box collider of the given size.</summary>
@@ -62,7 +67,7 @@ namespace Museum.Tests
         }
 
         /// <summary>A scene is laid out under an inactive root, wired, then activated.</summary>
-        protected static GameObject SceneRoot(string name)
+        protected internal static GameObject SceneRoot(string name)
         {
             var g = new GameObject(name);
             g.SetActive(false);
@@ -118,24 +123,15 @@ namespace Museum.Tests
         {
             HVRController.m_RightController = hand;
             VRLaserPointer.isShowLiner = true;
-            GameObject root = new GameObject("Rig");
-            root.SetActive(false);
-            player = new GameObject("Player");
-            player.transform.parent = root.transform;
-            eye = new GameObject("Eye");
-            eye.transform.parent = player.transform;
+            GameObject root = EngineTest.SceneRoot("Rig");
+            player = EngineTest.Obj("Player", root);
+            eye = EngineTest.Obj("Eye", player);
             HVRLayoutCore.m_CamCtrObj = eye.transform;
-            controller = new GameObject("Controller");
-            controller.transform.parent = player.transform;
-            var laser = controller.AddComponent<VRLaserPointer>();
-            laser.liner = new GameObject("Liner");
-            laser.liner.transform.parent = controller.transform;
-            point = new GameObject("Point");
-            point.transform.parent = root.transform;
-            landingMark = new GameObject("LandingMark");
-            landingMark.transform.parent = root.transform;
-            quitUI = new GameObject("QuitUI");
-            quitUI.transform.parent = root.transform;
+            controller = EngineTest.Obj("Controller", player);
+            controller.AddComponent<VRLaserPointer>().liner = EngineTest.Obj("Liner", controller);
+            point = EngineTest.Obj("Point", root);
+            landingMark = EngineTest.Obj("LandingMark", root);
+            quitUI = EngineTest.Obj("QuitUI", root);
             var parabola = controller.AddComponent<MyParabola>();
             parabola.player = player.transform;
             parabola.eye = eye.transform;

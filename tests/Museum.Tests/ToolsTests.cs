@@ -9,11 +9,6 @@ namespace Museum.Tests
 {
     public class ToolsTests : EngineTest
     {
-        static void Near(Vector3 expected, Vector3 actual)
-        {
-            Assert.True(Vector3.Distance(expected, actual) < 1e-3f, expected + " != " + actual);
-        }
-
         // Booths as the hall lays them out: each with a "painting" whose child 1 carries the id.
         static Transform Booths(GameObject root, int count)
         {
