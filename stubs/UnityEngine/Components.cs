@@ -166,7 +166,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         byte[] pixels;
-        byte[] encoded;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
@@ -185,10 +184,9 @@ namespace UnityEngine
 
         public void Apply() { }
 
-        // Keeps the encoded image; it is not decoded, as nothing is drawn.
+        // The image is not decoded, as nothing is drawn.
         public bool LoadImage(byte[] data)
         {
-            encoded = data;
             return data != null && data.Length > 0;
         }
 
