@@ -55,7 +55,7 @@ public class SoundManager : MonoBehaviour
 			}
 		}
 
-		if (_soundAudioPlay && _audioSource.time > _audioSource.clip.length)
+		if (_soundAudioPlay && _audioSource.time >= _audioSource.clip.length)
 		{
 			_soundAudioPlay = false;
 			curSoundRender.material.SetTexture("_MainTex", playSoundTex);

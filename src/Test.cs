@@ -49,8 +49,8 @@ public class Test : MonoBehaviour
         int count = transform.childCount;
         for (int i = 0; i < count; i++)
         {
-            // Resets the whole local position, not only Y.
-            transform.GetChild(i).Find("painting").localPosition = Vector3.zero;
+            Transform painting = transform.GetChild(i).Find("painting");
+            painting.localPosition = new Vector3(painting.localPosition.x, 0, painting.localPosition.z);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -35,23 +36,23 @@ public class TestCreateXml : MonoBehaviour
             art.SetAttribute("articleId", id);
 
             XmlElement pos = doc.CreateElement("pos");
-            // Formatted with the current culture, so the decimal separator can be a comma.
-            pos.SetAttribute("x", parent.GetChild(i).localPosition.x.ToString());
-            pos.SetAttribute("y", parent.GetChild(i).localPosition.y.ToString());
-            pos.SetAttribute("z", parent.GetChild(i).localPosition.z.ToString());
+            // Formatted invariantly, so the decimal separator is always a point.
+            pos.SetAttribute("x", parent.GetChild(i).localPosition.x.ToString(CultureInfo.InvariantCulture));
+            pos.SetAttribute("y", parent.GetChild(i).localPosition.y.ToString(CultureInfo.InvariantCulture));
+            pos.SetAttribute("z", parent.GetChild(i).localPosition.z.ToString(CultureInfo.InvariantCulture));
             art.AppendChild(pos);
 
             XmlElement rot = doc.CreateElement("rot");
             // Written as Unity reports them, in the range 0 to 360.
-            rot.SetAttribute("x", parent.GetChild(i).localEulerAngles.x.ToString());
-            rot.SetAttribute("y", parent.GetChild(i).localEulerAngles.y.ToString());
-            rot.SetAttribute("z", parent.GetChild(i).localEulerAngles.z.ToString());
+            rot.SetAttribute("x", parent.GetChild(i).localEulerAngles.x.ToString(CultureInfo.InvariantCulture));
+            rot.SetAttribute("y", parent.GetChild(i).localEulerAngles.y.ToString(CultureInfo.InvariantCulture));
+            rot.SetAttribute("z", parent.GetChild(i).localEulerAngles.z.ToString(CultureInfo.InvariantCulture));
             art.AppendChild(rot);
 
             XmlElement sca = doc.CreateElement("sca");
-            sca.SetAttribute("x", parent.GetChild(i).localScale.x.ToString());
-            sca.SetAttribute("y", parent.GetChild(i).localScale.y.ToString());
-            sca.SetAttribute("z", parent.GetChild(i).localScale.z.ToString());
+            sca.SetAttribute("x", parent.GetChild(i).localScale.x.ToString(CultureInfo.InvariantCulture));
+            sca.SetAttribute("y", parent.GetChild(i).localScale.y.ToString(CultureInfo.InvariantCulture));
+            sca.SetAttribute("z", parent.GetChild(i).localScale.z.ToString(CultureInfo.InvariantCulture));
             art.AppendChild(sca);
 
             paints.AppendChild(art);

@@ -64,7 +64,7 @@ namespace Museum
                 System.IO.Directory.CreateDirectory(url);
             }
 
-            url = System.IO.Path.Combine(url, System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg");
+            url = System.IO.Path.Combine(url, System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
             print(url);
             System.IO.File.WriteAllBytes(url, bytes);
 

@@ -214,6 +214,12 @@ namespace Museum
                         DontDestroy.Inst.ShowMesg(mesg, false, ErrorCode.None);
                 }
             }
+            else
+            {
+                SetLoggingIn(false);
+                DontDestroy.Inst.ShowMesg("服务器异常，请稍后再试", false, ErrorCode.None);
+            }
+            www.Dispose();
         }
 
         bool CheckLocalUserData()
@@ -381,6 +387,7 @@ namespace Museum
             {
                 DontDestroy.Inst.ShowMesg(mesg, false, ErrorCode.None);
             }
+            www.Dispose();
         }
 
         //提交注册信息
@@ -466,6 +473,7 @@ namespace Museum
             {
                 DontDestroy.Inst.ShowMesg(mesg, false, ErrorCode.None);
             }
+            www.Dispose();
         }
 
         private void OnRegistration()
@@ -521,7 +529,7 @@ namespace Museum
 
         private void OnRegistPhone(string s)
         {
-            var match = @"((13[0-9])|(14[5,7,9])|(15[^4])|(16[6])|(18[0-9])|(17[0,1,3,5,6,7,8])|(19[9]))\d{8}";
+            var match = @"^((13[0-9])|(14[5,7,9])|(15[^4])|(16[6])|(18[0-9])|(17[0,1,3,5,6,7,8])|(19[9]))\d{8}$";
             Regex r = new Regex(match);
             isRegistPhoneMatch = r.IsMatch(s);
             registPhoneTips.SetActive(!isRegistPhoneMatch);

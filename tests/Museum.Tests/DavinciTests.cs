@@ -98,6 +98,10 @@ namespace Museum.Tests
             Assert.Same(near.GetComponent<PlaySound>().sound, source.clip);
             Assert.Equal(near.transform.position, source.transform.position);
             Assert.Same(pauseTex, near.material.GetTexture("_MainTex"));
+            Run(61); // to the clip's end
+            Assert.Same(playTex, near.material.GetTexture("_MainTex"));
+            rig.Click(near.gameObject);
+            Assert.True(source.isPlaying);
 
             rig.Click(near.gameObject);
             Assert.False(source.isPlaying);

@@ -61,7 +61,7 @@ namespace Museum.Tests
             game.Simpan = Obj("Simpan", board);
             game.PreObjPiece = Obj("Piece", prefabs);
             game.PreObjPiece.AddComponent<MeshRenderer>();
-            game.PreObjPiece.AddComponent<BoxCollider>().size = new Vector3(6, 6, 1);
+            game.PreObjPiece.AddComponent<BoxCollider>().size = Vector3.one;
 
             pickHole = games.AddComponent<PickHole>();
             pickHole.gamePlayObj = jigsaw.gamePlayObj;
@@ -153,6 +153,7 @@ namespace Museum.Tests
             Transform board = jigsaw.jigsawPuzzleObj.transform.GetChild(0), slots = board.Find("Target"), pieces = board.Find("Simpan");
             Assert.Equal(16, pieces.childCount);
             Transform first = pieces.Find("0");
+            Assert.Equal(4 / 3f, first.lossyScale.x / first.lossyScale.y, 3); // the picture's 4 by 3
             Vector3 start = first.position;
             Drag(first, slots.Find("1"));
             Assert.Equal(start, first.position);
@@ -222,6 +223,18 @@ namespace Museum.Tests
             Assert.False(center.showPicLockObj.activeSelf);
             Click("GameHouse/GamePicRight");
             Assert.True(center.showPicLockObj.activeSelf);
+
+            // Picture 2 was finished elsewhere: a replay of picture 1 keeps picture 3 unlocked.
+            PlayerPrefs.SetInt("GamePickHole", 3);
+            Click("GameHouse/GamePicRight");
+            Click("GameHouse/GamePicChoose");
+            left = pickHole.pickHoleObj.transform.Find("Pic1(Clone)/PickHoleCanvas/PickHole/Picture1");
+            rig.Click(left.GetChild(0).gameObject);
+            rig.Click(left.GetChild(1).gameObject);
+            Click("Finish/CloseFinishGame");
+            Run(0.6f);
+            Click("GameHouse/GamePicLeft");
+            Assert.False(center.showPicLockObj.activeSelf);
         }
     }
 }

@@ -16,6 +16,7 @@ namespace Museum.Tests
         DontDestroy dd;
         Rig rig;
         bool pressed;
+        static readonly FieldInfo ready = typeof(GameAssetManage).GetField("isPrepareFinish", BindingFlags.NonPublic | BindingFlags.Instance);
 
         static string Served(string folder, string file) { return Path.Combine(Server.assets, "upload", "Museum", folder, file); }
         static string Bundle(string name) { return Path.Combine(Application.persistentDataPath, "AssetBundles", "Scenes", name + "_focus.ab"); }
@@ -74,7 +75,6 @@ namespace Museum.Tests
             SceneManager.LoadScene("Museum_Hall");
             Engine.Frame(0.02f);
             rig = new Rig();
-            FieldInfo ready = gam.GetType().GetField("isPrepareFinish", BindingFlags.NonPublic | BindingFlags.Instance);
             RunUntil(() => !loading2D.activeSelf && (bool)ready.GetValue(gam));
         }
 
@@ -144,20 +144,33 @@ namespace Museum.Tests
             Assert.Equal(File.ReadAllBytes(Served("AssetBundles", "museum_davinci_focus.ab")), File.ReadAllBytes(Bundle("museum_davinci")));
             Enter(davinci);
 
-            Open(true);
-            davinci = Tile("Museum_Davinci");
-            rig.Click(davinci);
-            RunUntil(() => State(davinci) == "点击进入");
-            Assert.False(hm.downloadUI.activeSelf);
-            Enter(davinci);
+            // Without the server's museum config the saved one serves.
+            string config = Served("Config", "MuseumConfig.xml");
+            File.Move(config, config + ".away");
+            try
+            {
+                Open(true);
+                davinci = Tile("Museum_Davinci");
+                rig.Click(davinci);
+                RunUntil(() => State(davinci) == "点击进入");
+                Assert.False(hm.downloadUI.activeSelf);
+                Enter(davinci);
+            }
+            finally { File.Move(config + ".away", config); }
         }
 
         [Fact]
         public void OtherMuseumsCancelSwitchOrTip()
         {
+            Server.Start(); // the saved config is older and lacks Picasso
+            PlayerPrefs.SetString("localConfig", File.ReadAllText(Served("Config", "MuseumConfig.xml")).Replace("1.0<", "0.9<").Replace("Museum_Picasso", "Museum_Old"));
             Open();
             GameObject davinci = Tile("Museum_Davinci"), picasso = Tile("Museum_Picasso");
+            ready.SetValue(gam, false); // a click before the preparation finishes starts nothing
+            rig.Click(davinci);
+            ready.SetValue(gam, true);
             rig.Click(picasso);
+            Assert.True(hm.downloadUI.activeSelf);
             hm.downloadCancelBtn.onClick.Invoke();
             Run(0.5f);
             Assert.False(hm.downloadUI.activeSelf || dd.mesgUI.activeSelf);

@@ -171,11 +171,30 @@ namespace Museum.Tests
     public static class Server
     {
         static Process process;
+        static string port;
         public static string assets, data;
 
         public static void Start()
         {
             if (process != null) return;
+            if (port == null) Setup();
+            string config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+            string dll = Path.Combine(EngineTest.Root, "stubs", "MuseumServer", "bin", config, "net10.0", "MuseumServer.dll");
+            process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { dll, port, assets, data }, RedirectStandardOutput = true });
+            while (!process.StandardOutput.ReadLine().Contains("listening")) { }
+            _ = process.StandardOutput.ReadToEndAsync();
+        }
+
+        /// <summary>Until the next Start, which serves on the same port, nothing answers.</summary>
+        public static void Stop()
+        {
+            process.Kill();
+            process.WaitForExit();
+            process = null;
+        }
+
+        static void Setup()
+        {
             string root = EngineTest.Root, temp = Directory.CreateTempSubdirectory("museum-server").FullName;
             assets = Path.Combine(temp, "assets");
             data = Path.Combine(temp, "data");
@@ -189,14 +208,9 @@ namespace Museum.Tests
             }
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
             listener.Stop();
-            string config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-            string dll = Path.Combine(root, "stubs", "MuseumServer", "bin", config, "net10.0", "MuseumServer.dll");
-            process = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { dll, port.ToString(), assets, data }, RedirectStandardOutput = true });
-            while (!process.StandardOutput.ReadLine().Contains("listening")) { }
-            _ = process.StandardOutput.ReadToEndAsync();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { process.Kill(); Directory.Delete(temp, true); };
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { process?.Kill(); Directory.Delete(temp, true); };
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
         }
 

@@ -32,9 +32,9 @@ namespace Museum.Tests
         }
 
         // An earlier scene left the message panel, then the Login scene loads.
-        void Open()
+        void Open(bool serve = true)
         {
-            Server.Start();
+            if (serve) Server.Start();
             dd = Messages();
             Engine.SetScenes(("Login", Build), ("Museum_Davinci", () => { }));
             LoadLogin();
@@ -145,6 +145,17 @@ namespace Museum.Tests
             Type(um.passWord, "secret1");
             Click(um.loginBtn);
             RunUntil(() => Scene == "Museum_Davinci");
+
+            // The server can't be reached: a message instead of the logging-in overlay.
+            Server.Stop();
+            Engine.Reset();
+            try
+            {
+                Open(false);
+                Expect("服务器异常，请稍后再试");
+                Assert.False(um.loggingIn.activeSelf);
+            }
+            finally { Server.Start(); }
         }
 
         [Fact]

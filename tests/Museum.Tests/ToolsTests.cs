@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -98,7 +99,7 @@ namespace Museum.Tests
 
             foreach (Transform booth in booths) booth.Find("painting").localPosition = new Vector3(0.1f, 1.5f, 0.2f);
             ContextMenu(test, "ClearY");
-            foreach (Transform booth in booths) Assert.Equal(Vector3.zero, booth.Find("painting").localPosition);
+            foreach (Transform booth in booths) Assert.Equal(new Vector3(0.1f, 0, 0.2f), booth.Find("painting").localPosition);
         }
 
         [Fact]
@@ -110,11 +111,15 @@ namespace Museum.Tests
             export.parent = Booths(root, 2);
             Transform second = export.parent.GetChild(1);
             second.localEulerAngles = new Vector3(0, 90, 0);
-            second.localScale = new Vector3(1, 2, 1);
+            second.localScale = new Vector3(1, 2.5f, 1);
             export.parent.GetChild(0).Find("painting/Id").name = "Mona_Lisa";
             second.Find("painting/Id").name = "Ginevra_de_Benci";
             root.SetActive(true);
-            ContextMenu(export, "CretRoomCfgXml");
+            CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+            try { ContextMenu(export, "CretRoomCfgXml"); }
+            finally { CultureInfo.CurrentCulture = culture; }
 
             XElement[] articles = XDocument.Load(Path.Combine(temp, "RoomConfig.xml")).Root.Element("Room1").Element("Painting").Elements().ToArray();
             Assert.Equal(new[] { "Article1", "Article2" }, articles.Select(a => a.Name.LocalName));
@@ -126,7 +131,7 @@ namespace Museum.Tests
             }
             Near(new Vector3(1, 0, 2), V(articles[1], "pos"));
             Near(new Vector3(0, 90, 0), V(articles[1], "rot"));
-            Near(new Vector3(1, 2, 1), V(articles[1], "sca"));
+            Near(new Vector3(1, 2.5f, 1), V(articles[1], "sca"));
             Near(Vector3.zero, V(articles[0], "rot"));
         }
     }

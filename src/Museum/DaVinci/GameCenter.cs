@@ -280,8 +280,8 @@ namespace Museum.DaVinci
             StopCoroutine("CountdownTime");//停止倒计时协程
             if (curGameType == LittleGameType.PickHole)
             {
-                // Finishing picture 3 stores 4, unlocking the next picture.
-                PlayerPrefs.SetInt(pickHoleKey, curPicIndex + 1);
+                // Finishing picture 3 stores 4, unlocking the next picture; a replay never lowers it.
+                PlayerPrefs.SetInt(pickHoleKey, Mathf.Max(PlayerPrefs.GetInt(pickHoleKey), curPicIndex + 1));
             }
         }
 

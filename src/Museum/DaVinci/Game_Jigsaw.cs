@@ -85,8 +85,8 @@ namespace Museum.DaVinci
 			curLGPA = lgpa ;
 
 			length = Target.GetComponent<MeshFilter> ().mesh.bounds.size * 0.3f * 0.21f ;
-			TarScale = Target.transform.localScale * 0.3f * 0.2f ;
 			SetPicScale () ;
+			TarScale = Target.transform.localScale * 0.3f * 0.2f ;
 			SetMeshRender (Target.GetComponent<Renderer> ()) ;
 			length = Vector3.Scale (length , Target.transform.localScale) ;
 			TarAndSim_Dir += length.x ;

@@ -178,7 +178,7 @@ namespace Museum.Hall
         {
             isAssetLoading = true;
             _CheckLocalAssets();
-            isLoadServerAsset = (localSD.version != serverSD.version) || !isAssetsLocalExist;
+            isLoadServerAsset = serverSD == null || (localSD.version != serverSD.version) || !isAssetsLocalExist;
             if (isLoadServerAsset)
             {
                 #region 没网的情况下处理

@@ -124,8 +124,8 @@ namespace Museum.Hall
                 {
                     DontDestroy.Inst.ShowInetMesgKeep(mesg);
                 }
+                isLoading = !isStop;
             }
-            isLoading = !isStop;
             return isStop;
         }
 
@@ -145,7 +145,7 @@ namespace Museum.Hall
         /// </summary>
         public void LoadScene(Transform loadTra)
         {
-            isLoading = true;
+            isLoading = isPrepareFinish;
 
             curWantLoadSceneName = null;
             string sceneName = loadTra.name;
@@ -181,9 +181,10 @@ namespace Museum.Hall
                 SceneData localSD = null;
                 if (isConifgLocalExist)
                 {
-                    localSD = localConfigData.sceneDic[sceneName];
+                    localConfigData.sceneDic.TryGetValue(sceneName, out localSD);
                 }
-                willLoadGA.LoadScene(loadTra, hallLoadingUI, sceneName, sceneABName, localSD, serverConfigData.sceneDic[sceneName]);
+                // Without the server's config (offline, or its download failed) the saved one stands in.
+                willLoadGA.LoadScene(loadTra, hallLoadingUI, sceneName, sceneABName, localSD, serverConfigData != null ? serverConfigData.sceneDic[sceneName] : localSD);
             }
         }
 

@@ -108,6 +108,7 @@ namespace Museum.Hall
                     else
                     {
                         _ShowMesg(ErrorCode.Net_LoadHallConfig);
+                        loading.SetLoading2DUI(false);
                     }
                 }
             }
@@ -123,12 +124,13 @@ namespace Museum.Hall
         {
             #region 文件存储
             SceneConfig[] scConfigs = JsonMapper.ToObject<SceneConfig[]>(serverValue);
-            TotalSceneNums = scConfigs.Length;
             if (scConfigs == null)
             {
                 _ShowMesg(ErrorCode.Net_AnalyHallConfig);
+                loading.SetLoading2DUI(false);
                 yield break;
             }
+            TotalSceneNums = scConfigs.Length;
 
             if (sceneImageDic != null)
             {
@@ -184,6 +186,7 @@ namespace Museum.Hall
                         if (string.IsNullOrEmpty(www.error))
                         {
                             isNeedLoadImage = false;
+                            Destroy(curSceneTex);
                             curSceneTex = ((DownloadHandlerTexture)www.downloadHandler).texture;
                             imageValue = ((DownloadHandlerTexture)www.downloadHandler).data;
                         }
@@ -191,6 +194,7 @@ namespace Museum.Hall
                         {
                             print(www.error);
                         }
+                        www.Dispose();
                     }
                     #endregion
                     if (imageValue!=null)
@@ -212,6 +216,10 @@ namespace Museum.Hall
                     {
                         sceneImageDic[curScName] = curSceneTex;
                     }
+                }
+                else
+                {
+                    Destroy(curSceneTex);
                 }
 
                 imageValue = null;
