@@ -205,11 +205,11 @@ namespace Museum.Hall
                 {
                     hm.SetJudgeDownloadUI(true);
                 }
-                while (hm.judgingDownload == (int)Download.Null)
+                while (hm.judgingDownload == Download.Null)
                 {
                     yield return null;
                 }
-                if (hm.judgingDownload == (int)Download.Yes)
+                if (hm.judgingDownload == Download.Yes)
                 {
                     yield return IEUnload();
                     yield return IELoadServerAsset();

@@ -18,7 +18,7 @@ namespace Museum.Hall
 		public GameObject downloadUI;
 		public Button downloadConfirmBtn;
 		public Button downloadCancelBtn;
-		public int judgingDownload = 0;
+		public Download judgingDownload = Download.Null;
 		[HideInInspector]public string curHitName;
 		private Transform willLoadSceneTra;
 		public static bool isSceneChecking = false;
@@ -33,7 +33,7 @@ namespace Museum.Hall
 		}
 		private void Start ()
 		{
-            judgingDownload = 0;
+            judgingDownload = Download.Null;
 			switchLoadingUI.SetActive (false);
 			switchCancelBtn.onClick.AddListener (() => {
 				switchLoadingUI.SetActive (false);
@@ -59,12 +59,12 @@ namespace Museum.Hall
             downloadConfirmBtn.onClick.AddListener(() =>
             {
                 downloadUI.SetActive(false);
-                judgingDownload = 5;
+                judgingDownload = Download.Yes;
             });
             downloadCancelBtn.onClick.AddListener(() =>
             {
                 downloadUI.SetActive(false);
-                judgingDownload = 1;
+                judgingDownload = Download.No;
                 assetMag.StopLoading();
             });
             abLoadingTipUI.SetActive (false);
@@ -72,7 +72,7 @@ namespace Museum.Hall
 
         public void SetJudgeDownloadUI(bool isOpen)
         {
-            if (isOpen) judgingDownload = 0;
+            if (isOpen) judgingDownload = Download.Null;
             downloadUI.SetActive(isOpen);
         }
 		private void HideAbLoadingTip ()
