@@ -24,7 +24,7 @@ namespace Museum.DaVinci
         /// <summary>
         /// Countdown length in seconds; the inspector keeps it between 10 and 600.
         /// </summary>
-        [RangeAttribute(10, 600)]
+        [Range(10, 600)]
         public int totalTime = 60;
         /// <summary>
         /// Alpha change per second while fading out (jia) and in (jian): 0.8 takes 1 s to fall from
@@ -33,7 +33,7 @@ namespace Museum.DaVinci
         public float jia = 0.8f;
         public float jian = 1.0f;
 
-        [HeaderAttribute("===================================================")]
+        [Header("===================================================")]
         public GameObject gameHouse;
         public Transform player;
         public Transform eye;
@@ -76,15 +76,15 @@ namespace Museum.DaVinci
         {
             // Each handler added here is removed in OnDisable with an equal delegate, so a
             // disabled object stops receiving clicks.
-            InputClick.clickSth += new ClickSth(OnClickSth);
-            InputClick.uiClickSth += new UIClickSth(OnUIClickSth);
-            InputClick.clickSthNoMoved += new ClickSthNoMoved(OnClickSthNoMoved);
+            InputClick.clickSth += OnClickSth;
+            InputClick.uiClickSth += OnUIClickSth;
+            InputClick.clickSthNoMoved += OnClickSthNoMoved;
         }
         void OnDisable()
         {
-            InputClick.clickSth -= new ClickSth(OnClickSth);
-            InputClick.uiClickSth -= new UIClickSth(OnUIClickSth);
-            InputClick.clickSthNoMoved -= new ClickSthNoMoved(OnClickSthNoMoved);
+            InputClick.clickSth -= OnClickSth;
+            InputClick.uiClickSth -= OnUIClickSth;
+            InputClick.clickSthNoMoved -= OnClickSthNoMoved;
         }
         void Start()
         {
@@ -339,11 +339,10 @@ namespace Museum.DaVinci
             showPicMR.transform.localScale = new Vector3(w, h, 1f);
             if (curGameType == LittleGameType.PickHole)
             {
-                int bln = 0;//解锁题目的数量
-                bln = PlayerPrefs.GetInt(pickHoleKey);
+                int unlockedNum = PlayerPrefs.GetInt(pickHoleKey);//解锁题目的数量
                 // A picture is locked when its index exceeds the unlocked count: a stored 2 locks
                 // pictures 3 and up. The overlay gets the picture's size.
-                isShowLock = bln < curPicIndex;
+                isShowLock = unlockedNum < curPicIndex;
                 showPicLockObj.SetActive(isShowLock);
                 lockMengBanTra.localScale = new Vector3(w, h, 1f);
             }
