@@ -50,11 +50,11 @@ namespace Museum
         public void ShowInetMesg(ErrorCode errorCode)
         {
             string mesg;
-            if ((int)errorCode >= (int)ErrorCode.Net_)
+            if (errorCode >= ErrorCode.Net_)
             {
                 mesg = "网络异常，请检查网络";
             }
-            else if ((int)errorCode >= (int)ErrorCode.Local_)
+            else if (errorCode >= ErrorCode.Local_)
             {
                 mesg = "本地资源异常";
             }

@@ -36,7 +36,7 @@ namespace Museum
             RenderTexture.active = rt;
 
             Destroy(previewT2d);
-            previewT2d = previewT2d = new Texture2D(width, height, TextureFormat.RGBAFloat, false);
+            previewT2d = new Texture2D(width, height, TextureFormat.RGBAFloat, false);
             previewT2d.ReadPixels(new Rect(0, 0, width, height), 0, 0);
             previewT2d.Apply();
 

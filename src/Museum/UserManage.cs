@@ -103,7 +103,7 @@ namespace Museum
             var match = @"^[a-zA-Z][a-zA-Z0-9_]{1,16}$";
             Regex r = new Regex(match);
             isUserNameMatch = r.IsMatch(value);
-            userNameTips.gameObject.SetActive(!isUserNameMatch);
+            userNameTips.SetActive(!isUserNameMatch);
         }
 
         private void OnPassWord(string value)
@@ -111,14 +111,14 @@ namespace Museum
             var match = @"^[\@A-Za-z0-9\!\#\$\%\^\&\*\.\~]{6,22}$";
             Regex r = new Regex(match);
             isPassWordMatch = r.IsMatch(value);
-            passWordTips.gameObject.SetActive(!isPassWordMatch);
+            passWordTips.SetActive(!isPassWordMatch);
         }
 
         private void OnShowPassWord()
         {
             isShowPW = !isShowPW;
-            showPWText.text = isShowPW == true ? "HIDE" : "SHOW";
-            passWord.contentType = isShowPW == true ? InputField.ContentType.Standard : InputField.ContentType.Password;
+            showPWText.text = isShowPW ? "HIDE" : "SHOW";
+            passWord.contentType = isShowPW ? InputField.ContentType.Standard : InputField.ContentType.Password;
             passWord.ForceLabelUpdate();
         }
 
@@ -133,8 +133,8 @@ namespace Museum
             }
             else
             {
-                userNameTips.gameObject.SetActive(!isUserNameMatch);
-                passWordTips.gameObject.SetActive(!isPassWordMatch);
+                userNameTips.SetActive(!isUserNameMatch);
+                passWordTips.SetActive(!isPassWordMatch);
             }
         }
 

@@ -91,8 +91,8 @@ namespace Museum.DaVinci
 			length = Vector3.Scale (length , Target.transform.localScale) ;
 			TarAndSim_Dir += length.x ;
 			Simpan.transform.position = new Vector3 (Target.transform.position.x + TarAndSim_Dir , Target.transform.position.y , Target.transform.position.z + MoveZ * 2 * 0.21f) ;
-			PieceSize.x = length.x / (float)LumpNum.x ;
-			PieceSize.y = length.y / (float)LumpNum.y ;
+			PieceSize.x = length.x / LumpNum.x ;
+			PieceSize.y = length.y / LumpNum.y ;
 			PieceSize.z = length.z ;
 			pieceScale.x = TarScale.x / LumpNum.x ;
 			pieceScale.y = TarScale.y / LumpNum.y ;

@@ -301,7 +301,7 @@ namespace Museum.Hall
                 localConfigData.version = rootNote.SelectSingleNode("XmlVersion").InnerText;
             }
 
-            XmlNodeList valueList = ((XmlElement)(rootNote.SelectSingleNode("Scenes"))).ChildNodes;
+            XmlNodeList valueList = rootNote.SelectSingleNode("Scenes").ChildNodes;
             foreach (XmlElement element in valueList)
             {
                 SceneData sd = new SceneData();

@@ -223,7 +223,6 @@ namespace Museum.Hall
                 }
 
                 imageValue = null;
-                imageValue = null;
             }
             #endregion
             ShowTotalPage();
@@ -292,7 +291,7 @@ namespace Museum.Hall
             {
                 curPageUIRoot.gameObject.SetActive(false);
             }
-            curPageUIRoot = sceneUIRoot.GetChild((curPageIndex == 0 ? 0 : 1));
+            curPageUIRoot = sceneUIRoot.GetChild(curPageIndex == 0 ? 0 : 1);
             curPageUIRoot.gameObject.SetActive(true);
 
             int totalScenes = sceneImageDic.Count;
@@ -306,13 +305,13 @@ namespace Museum.Hall
                 GameObject gameObj = curPageUIRoot.GetChild(i - pageBeginIndex).gameObject;
                 if (i < totalScenes)
                 {
-                    gameObj.gameObject.SetActive(true);
+                    gameObj.SetActive(true);
                     gameObj.name = scNames[i];
                     _SetMeshRender(gameObj.GetComponent<MeshRenderer>(), sceneImageDic[gameObj.name]);
                 }
                 else
                 {
-                    gameObj.gameObject.SetActive(false);
+                    gameObj.SetActive(false);
                 }
             }
             scNames = null;
