@@ -10,8 +10,7 @@ public class TestCreateXml : MonoBehaviour
     void CreateRoomConfigXml()
     {
         XmlDocument doc = new XmlDocument();
-        XmlDeclaration xmlDecl;
-        xmlDecl = doc.CreateXmlDeclaration("1.0", "utf-8", null);
+        XmlDeclaration xmlDecl = doc.CreateXmlDeclaration("1.0", "utf-8", null);
         doc.AppendChild(xmlDecl);
 
         XmlElement root = doc.CreateElement("RoomConfig");
