@@ -35,13 +35,13 @@ public class ControllerMove : MonoBehaviour
     }
     void Start()
     {
-        Vector3 temp = HVRCORE.HVRLayoutCore.m_CamCtrObj.localScale;
-        temp.z = 1;
+        Vector3 camCtrScale = HVRCORE.HVRLayoutCore.m_CamCtrObj.localScale;
+        camCtrScale.z = 1;
 
-        HVRCORE.HVRLayoutCore.m_CamCtrObj.localScale = temp;
-        Vector3 temp2 = quitUI.transform.localPosition;
+        HVRCORE.HVRLayoutCore.m_CamCtrObj.localScale = camCtrScale;
+        Vector3 quitUIPos = quitUI.transform.localPosition;
         quitUI.transform.parent = HVRCORE.HVRLayoutCore.m_CamCtrObj;
-        quitUI.transform.localPosition = temp2;
+        quitUI.transform.localPosition = quitUIPos;
         quitUI.SetActive(false);
     }
 

@@ -294,19 +294,19 @@ namespace Museum.Hall
                 string path = serverSD.serverPth;
                 path += willLoadSceneABName;
                 loadState.text = "下载中...";
-                AssetBundleCreateRequest davinciAsset;
+                AssetBundleCreateRequest sceneABRequest;
                 if (isTest)
                 {
                     path = "F:\\Test\\AssetBundles\\Vinci\\" + willLoadSceneABName;
                     
-                    davinciAsset = AssetBundle.LoadFromFileAsync(path);
-                    while (!davinciAsset.isDone)
+                    sceneABRequest = AssetBundle.LoadFromFileAsync(path);
+                    while (!sceneABRequest.isDone)
                     {
-                        SetProgressBar(davinciAsset.progress, 0, 1);
+                        SetProgressBar(sceneABRequest.progress, 0, 1);
                         loadStatus = LoadStatus.Download;
                         yield return 0;
                     }
-                    willLoadSceneAB = davinciAsset.assetBundle;
+                    willLoadSceneAB = sceneABRequest.assetBundle;
                     yield return new WaitForSeconds(0.5f);
                 }
                 else
@@ -350,14 +350,14 @@ namespace Museum.Hall
                             }
 
                             loadStatus = LoadStatus.Loading;
-                            davinciAsset = AssetBundle.LoadFromMemoryAsync(stream);
-                            while (!davinciAsset.isDone)
+                            sceneABRequest = AssetBundle.LoadFromMemoryAsync(stream);
+                            while (!sceneABRequest.isDone)
                             {
-                                SetProgressBar(davinciAsset.progress, 1, 2);
+                                SetProgressBar(sceneABRequest.progress, 1, 2);
                                 loadStatus = LoadStatus.Loading;
                                 yield return 0;
                             }
-                            willLoadSceneAB = davinciAsset.assetBundle;
+                            willLoadSceneAB = sceneABRequest.assetBundle;
                             www.Dispose();
                             yield return new WaitForSeconds(0.5f);
                         }
@@ -372,14 +372,14 @@ namespace Museum.Hall
         /// <returns></returns>
         private IEnumerator IELoadLocalAsset()
         {
-            AssetBundleCreateRequest davinciAsset = AssetBundle.LoadFromFileAsync(assetsLocalPth);
-            while (!davinciAsset.isDone)
+            AssetBundleCreateRequest sceneABRequest = AssetBundle.LoadFromFileAsync(assetsLocalPth);
+            while (!sceneABRequest.isDone)
             {
                 loadStatus = LoadStatus.Loading;
-                SetProgressBar(davinciAsset.progress, 0, 1);
+                SetProgressBar(sceneABRequest.progress, 0, 1);
                 yield return 0;
             }
-            willLoadSceneAB = davinciAsset.assetBundle;
+            willLoadSceneAB = sceneABRequest.assetBundle;
             yield return new WaitForSeconds(0.5f);
         }
 

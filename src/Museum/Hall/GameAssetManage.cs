@@ -288,20 +288,20 @@ namespace Museum.Hall
                 xmlDocument.Load(reader);
                 reader.Close();
             }
-            XmlNode rootNote = xmlDocument.DocumentElement;
+            XmlNode rootNode = xmlDocument.DocumentElement;
 
             if (isDownload)
             {
                 serverConfigData = new ConfigData();
-                serverConfigData.version = rootNote.SelectSingleNode("XmlVersion").InnerText;
+                serverConfigData.version = rootNode.SelectSingleNode("XmlVersion").InnerText;
             }
             else
             {
                 localConfigData = new ConfigData();
-                localConfigData.version = rootNote.SelectSingleNode("XmlVersion").InnerText;
+                localConfigData.version = rootNode.SelectSingleNode("XmlVersion").InnerText;
             }
 
-            XmlNodeList valueList = rootNote.SelectSingleNode("Scenes").ChildNodes;
+            XmlNodeList valueList = rootNode.SelectSingleNode("Scenes").ChildNodes;
             foreach (XmlElement element in valueList)
             {
                 SceneData sd = new SceneData();
